@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using NicovideoUtil;
@@ -12,7 +13,7 @@ using Xunit;
 namespace Mikumiku.Tests
 {
     /// <summary>
-    /// Runs the jobs through Form1 as a user does, against the stand-in for the video site, each test
+    /// Runs the jobs through Form1 as a user does, against the stand-in for the video site and the wiki, each test
     /// in a new working folder.
     /// </summary>
     public class Form1Tests : IDisposable
@@ -137,6 +138,31 @@ namespace Mikumiku.Tests
             Assert.NotNull(FlvInfo.Create("sm9").FlvUrl);
             form.Logout();
             Assert.Null(FlvInfo.Create("sm9").FlvUrl);
+        }
+
+        [Fact]
+        public void Id3TagsWriteTheChosenPageOrElseThePlaceholderForEachVideo()
+        {
+            ChooseList("初音ミク", "radioButton2");
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form choice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form);
+                if (choice == null) return;
+                timer.Stop();
+                choice.Controls.OfType<ListView>().Single().Items[1].Selected = true;
+                choice.Close();
+            };
+            timer.Start();
+            ((Button)Find("button3")).PerformClick();
+            timer.Dispose();
+            Assert.Equal(new[]
+            {
+                "sm9,春の歌,ミクの歌ってみた,ミクP,ミクP,ミクP,初音ミク,桜が咲いた<BR>春が来た<BR>歌おうよ",
+                "nm5,ループの歌 (リミックス),ミクのループ,ループP,ループP,リミックスP,初音ミク,回る回る<BR>もっと回る",
+                "sm40,消えた動画,消えた動画,,,,,",
+                "sm77,ミクのインスト,ミクのインスト,,,,,",
+            }, File.ReadAllLines("mp3list.txt", Encoding.GetEncoding("shift_jis")));
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the video site (www, secure, ext, flapi and smile-com00.nicovideo.jp, tn-skr2.smilevideo.jp),
-// which can't be reached here: an HTTP proxy on 127.0.0.1 that answers those hosts itself, computing each
-// answer from the files in data/. https comes as CONNECT and is answered with TLS under data/secure.pfx,
+// Stand-in for the video site (www, secure, ext, flapi and smile-com00.nicovideo.jp, tn-skr2.smilevideo.jp)
+// and the song wiki (www5.atwiki.jp), which can't be reached here: an HTTP proxy on 127.0.0.1 that answers
+// those hosts itself, computing each answer from the files in data/. https comes as CONNECT and is answered with TLS under data/secure.pfx,
 // which stubs/cert makes and trusts.
 using System;
 using System.Collections.Generic;
@@ -61,7 +61,7 @@ namespace StandIn
         static void Main(string[] args)
         {
             var standIn = new NicoStandIn(args.Length > 0 ? int.Parse(args[0]) : 0);
-            Console.WriteLine("stand-in for the video site on 127.0.0.1:" + standIn.Port);
+            Console.WriteLine("stand-in for the video site and the song wiki on 127.0.0.1:" + standIn.Port);
             Thread.Sleep(Timeout.Infinite);
         }
 
@@ -201,6 +201,12 @@ namespace StandIn
                 case "tn-skr2.smilevideo.jp":
                     video = videos.FirstOrDefault(v => Number(v[0]) == query["i"]);
                     return video == null ? null : Bytes(Path.Combine(data, "thumb", video[0] + ".jpg"), "image/jpeg");
+                case "www5.atwiki.jp":
+                    if (path != "/hmiku/") break;
+                    if (query["pageid"] != null)
+                        return Bytes(Path.Combine(data, "wiki", Path.GetFileName(query["pageid"]) + ".html"), "text/html; charset=utf-8");
+                    if (query["cmd"] == "search") return WikiSearch(query["keyword"] ?? "");
+                    break;
             }
             return null;
         }
@@ -260,6 +266,19 @@ namespace StandIn
             Reply reply = Html("<title>" + HttpUtility.HtmlEncode(video[1]) + "</title>");
             if (loggedIn) reply.Headers += "Set-Cookie: nicohistory=" + video[0] + "; domain=.nicovideo.jp; path=/\r\n";
             return reply;
+        }
+
+        /// <summary>
+        /// Links every wiki page whose text holds the keyword, with the keyword in the link as word=.
+        /// </summary>
+        private Reply WikiSearch(string keyword)
+        {
+            var links = Directory.GetFiles(Path.Combine(data, "wiki"), "*.html").OrderBy(f => f)
+                .Where(f => File.ReadAllText(f).Contains(keyword))
+                .Select(f => "<li><a href=\"http://www5.atwiki.jp/hmiku/?cmd=word&amp;word=" + HttpUtility.UrlEncode(keyword)
+                    + "&amp;pageid=" + Path.GetFileNameWithoutExtension(f) + "\">"
+                    + Regex.Match(File.ReadAllText(f), "<title>初音ミク Wiki - (.*?)</title>").Groups[1].Value + "</a></li>");
+            return Html("<ul>" + string.Concat(links) + "</ul>");
         }
 
         private string[] Video(string id)
