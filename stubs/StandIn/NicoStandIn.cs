@@ -1,7 +1,7 @@
 // Stand-in for the video site (www, secure, ext, flapi and smile-com00.nicovideo.jp, tn-skr2.smilevideo.jp)
 // and the song wiki (www5.atwiki.jp), which can't be reached here: an HTTP proxy on 127.0.0.1 that answers
-// those hosts itself, computing each answer from the files in data/. https comes as CONNECT and is answered with TLS under data/secure.pfx,
-// which stubs/cert makes and trusts.
+// those hosts itself, computing each answer from the files in data/. https comes as CONNECT and is answered
+// with TLS under data/secure.pfx, which stubs/cert makes and trusts.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -193,13 +193,13 @@ namespace StandIn
                     if (path.StartsWith("/api/getflv/")) return GetFlv(Video(path.Substring(12)), loggedIn);
                     break;
                 case "smile-com00.nicovideo.jp":
-                    string[] video = videos.FirstOrDefault(v => Number(v[0]) == (query["v"] ?? "").Split('.')[0]);
+                    string[] video = VideoNumbered((query["v"] ?? "").Split('.')[0]);
                     string history;
                     if (video == null || !cookies.TryGetValue("nicohistory", out history) || history != video[0])
                         return new Reply { Status = 403 };
                     return Bytes(Path.Combine(data, "video", video[0]), "video/x-flv");
                 case "tn-skr2.smilevideo.jp":
-                    video = videos.FirstOrDefault(v => Number(v[0]) == query["i"]);
+                    video = VideoNumbered(query["i"]);
                     return video == null ? null : Bytes(Path.Combine(data, "thumb", video[0] + ".jpg"), "image/jpeg");
                 case "www5.atwiki.jp":
                     if (path != "/hmiku/") break;
@@ -232,8 +232,9 @@ namespace StandIn
             string[] mylist = mylists.FirstOrDefault(m => m[0] == groupId);
             if (!loggedIn || mylist == null)
             {
-                string code = loggedIn ? "NONEXIST" : "NOAUTH";
-                return Json(new { status = "fail", error = new { code, description = code == "NOAUTH" ? "login required" : "no such mylist" } });
+                return Json(new { status = "fail", error = loggedIn
+                    ? new { code = "NONEXIST", description = "no such mylist" }
+                    : new { code = "NOAUTH", description = "login required" } });
             }
             var items = mylist[1].Split(' ').Select(Video).Select((v, i) => new
             {
@@ -274,16 +275,22 @@ namespace StandIn
         private Reply WikiSearch(string keyword)
         {
             var links = Directory.GetFiles(Path.Combine(data, "wiki"), "*.html").OrderBy(f => f)
-                .Where(f => File.ReadAllText(f).Contains(keyword))
-                .Select(f => "<li><a href=\"http://www5.atwiki.jp/hmiku/?cmd=word&amp;word=" + HttpUtility.UrlEncode(keyword)
-                    + "&amp;pageid=" + Path.GetFileNameWithoutExtension(f) + "\">"
-                    + Regex.Match(File.ReadAllText(f), "<title>初音ミク Wiki - (.*?)</title>").Groups[1].Value + "</a></li>");
+                .Select(f => new { id = Path.GetFileNameWithoutExtension(f), page = File.ReadAllText(f) })
+                .Where(p => p.page.Contains(keyword))
+                .Select(p => "<li><a href=\"http://www5.atwiki.jp/hmiku/?cmd=word&amp;word=" + HttpUtility.UrlEncode(keyword)
+                    + "&amp;pageid=" + p.id + "\">"
+                    + Regex.Match(p.page, "<title>初音ミク Wiki - (.*?)</title>").Groups[1].Value + "</a></li>");
             return Html("<ul>" + string.Concat(links) + "</ul>");
         }
 
         private string[] Video(string id)
         {
             return videos.FirstOrDefault(v => v[0] == id);
+        }
+
+        private string[] VideoNumbered(string number)
+        {
+            return videos.FirstOrDefault(v => Number(v[0]) == number);
         }
 
         private static string Number(string id)
