@@ -338,8 +338,8 @@ namespace Mikumiku
         /// <summary>
         /// Walks the tag search page by page and stops once the collected count reaches the "count"
         /// the response reports. For example, a count of 75 stops partway through whatever page
-        /// holds the 75th item. This method and getHttp both retry without limit, so it only
-        /// returns through that count check.
+        /// holds the 75th item, and a count of 0 stops after the first page. This method and getHttp
+        /// both retry without limit, so it only returns through that count check.
         /// </summary>
         private VideoItem[] getTagList(string url, CookieContainer cc)
         {
@@ -370,6 +370,11 @@ namespace Mikumiku
                             return videoList.ToArray();
                         }
 
+                    }
+                    // An empty list (no match at all) never reaches the check above.
+                    if (videoList.Count >= tagListDynamicJson.count)
+                    {
+                        return videoList.ToArray();
                     }
                     // The page number only advances after a page parses without an exception. A
                     // failure waits 10 seconds and then asks for the same page again.

@@ -110,13 +110,16 @@ namespace Mikumiku.Tests
         }
 
         [Fact]
-        public void DownloadFromATagSearchTakesBothPagesAndStopsAtTheCount()
+        public void DownloadFromATagSearchTakesBothPagesAndStopsAtTheCountEvenWithNoMatch()
         {
             Login();
             ChooseList("初音ミク", "radioButton2");
             Click("button1", "動画ダウンロード完了！");
             Assert.Equal(4, statuses.Count(s => s.EndsWith("のダウンロード開始")));
             Assert.Equal(new[] { "nm5swf", "sm77flv", "sm9flv" }, Directory.GetFiles(".").Select(Path.GetFileName).OrderBy(f => f));
+            ChooseList("no-such-tag", "radioButton2");
+            Click("button1", "動画ダウンロード完了！");
+            Assert.Equal(4, statuses.Count(s => s.EndsWith("のダウンロード開始")));
         }
 
         [Fact]
