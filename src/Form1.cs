@@ -338,14 +338,15 @@ namespace Mikumiku
         /// <summary>
         /// Walks the tag search page by page and stops once the collected count reaches the "count"
         /// the response reports. For example, a count of 75 stops partway through whatever page
-        /// holds the 75th item, and a count of 0 stops after the first page. This method and getHttp
-        /// both retry without limit, so it only returns through that count check.
+        /// holds the 75th item, and a count of 0 stops after the first page. A page that keeps
+        /// failing ends the search with its exception.
         /// </summary>
         private VideoItem[] getTagList(string url, CookieContainer cc)
         {
             List<VideoItem> videoList = new List<VideoItem>();
 
             int page = 1;
+            int retry = 3;
             while (true)
             {
                 try
@@ -377,13 +378,15 @@ namespace Mikumiku
                         return videoList.ToArray();
                     }
                     // The page number only advances after a page parses without an exception. A
-                    // failure waits 10 seconds and then asks for the same page again.
+                    // failure waits 10 seconds and then asks for the same page again, three times
+                    // at most in one search.
                     page++;
                     System.Threading.Thread.Sleep(1000*1);
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.ToString());
+                    if (retry-- == 0) throw;
                     System.Threading.Thread.Sleep(1000*10);
                 }
             }
@@ -413,11 +416,10 @@ namespace Mikumiku
         }
 
         /// <summary>
-        /// Any failure to get a response waits 10 seconds and calls itself again with no retry
-        /// limit. The calling thread stays blocked until the server answers. The body is always
-        /// decoded as UTF-8.
+        /// Any failure to get a response waits 10 seconds and calls itself again, three times at
+        /// most; then the failure is thrown to the caller. The body is always decoded as UTF-8.
         /// </summary>
-        public string getHttp(string url, CookieContainer cc)
+        public string getHttp(string url, CookieContainer cc, int retry = 3)
         {
             HttpWebRequest webUrl;
             webUrl = (HttpWebRequest)WebRequest.Create(new Uri(url));
@@ -431,9 +433,10 @@ namespace Mikumiku
             }
             catch (Exception)
             {
+                if (retry == 0) throw;
                 Console.WriteLine("HTTPの通信に失敗しました。10秒待機します");
                 System.Threading.Thread.Sleep(1000 * 10);
-                return getHttp(url, cc);//リトライ
+                return getHttp(url, cc, retry - 1);//リトライ
             }
             System.IO.Stream objStream = objResponse.GetResponseStream();
             string strResult = "";

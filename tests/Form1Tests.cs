@@ -107,6 +107,7 @@ namespace Mikumiku.Tests
             Assert.False(File.Exists("sm40flv"));
             Assert.Equal(Data("video", "nm5"), File.ReadAllBytes("nm5swf"));
             Assert.Equal("kept", File.ReadAllText("sm77flv"));
+            Assert.Throws<WebException>(() => form.getHttp("http://www.nicovideo.jp/api/mylist/nothing", Nicovideo.LoginCookie));
         }
 
         [Fact]
