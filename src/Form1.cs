@@ -561,16 +561,17 @@ namespace Mikumiku
             {
                 toolStripStatusLabel1.Text = "ログイン通信中・・・";
                 BackgroundWorker bw = new BackgroundWorker();
-                // The login call runs off the UI thread so the form stays responsive. The
-                // completion handler runs back on the UI thread.
+                // The boxes are read here, on the UI thread; the login call runs off it so the form
+                // stays responsive. The completion handler runs back on the UI thread.
+                string mail = idText.Text, password = passText.Text;
                 bw.DoWork += (s,ev) =>
                 {
-                    Nicovideo.LoginToNicovideo(idText.Text, passText.Text);
+                    Nicovideo.LoginToNicovideo(mail, password);
                     
                 };
                 bw.RunWorkerCompleted += (s,ev) =>
                 {
-                    toolStripStatusLabel1.Text = "ログイン完了";
+                    toolStripStatusLabel1.Text = ev.Error == null ? "ログイン完了" : "ログイン中二エラーが発生しました。";
                 };
                 bw.RunWorkerAsync();
                 
