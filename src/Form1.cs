@@ -131,6 +131,7 @@ namespace Mikumiku
              try
              {
                  HttpWebResponse response = (HttpWebResponse)logout.GetResponse();
+                 response.Close();
              }
              catch (Exception e)
              {
@@ -193,6 +194,7 @@ namespace Mikumiku
                      // If nothing is selected, the first candidate is used. The row index matches
                      // the position in result because AddMiku adds rows in list order.
                      int selected = lv.SelectedItems.Count > 0 ? lv.SelectedItems[0].Index : 0;
+                     flatform.Dispose();
                      Console.WriteLine("選択されたもの"+result[selected]);
                      mp3list.Append(result[selected].ToString()+"\n");
 
