@@ -52,7 +52,7 @@ namespace Mikumiku
                     {
                         // A video whose file is already present is skipped, so running the
                         // download again only fetches what is missing.
-                        if (File.Exists(getFileExtention(item.VideoId)))
+                        if (File.Exists(getFileName(item.VideoId)))
                         {
                             continue;
                         }
@@ -63,7 +63,7 @@ namespace Mikumiku
                         wc = Nicovideo.GetWebClientForFlv(item.VideoId);
                         Console.WriteLine("動画の情報取得完了");
 
-                        wc.DownloadFile(fi.FlvUrl, getFileExtention(item.VideoId));
+                        wc.DownloadFile(fi.FlvUrl, getFileName(item.VideoId));
                     }
                     catch (Exception ex)
                     {
@@ -106,7 +106,7 @@ namespace Mikumiku
         /// this same name to check whether a file already exists, so both places must keep
         /// producing the same name.
         /// </summary>
-        public string getFileExtention(string id)
+        public string getFileName(string id)
         {
             if (id.Contains("nm"))
             {

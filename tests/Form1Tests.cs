@@ -82,8 +82,8 @@ namespace Mikumiku.Tests
         [Fact]
         public void FileNameIsTheIdWithSwfForNmAndFlvForTheRest()
         {
-            Assert.Equal("sm9flv", form.getFileExtention("sm9"));
-            Assert.Equal("nm5swf", form.getFileExtention("nm5"));
+            Assert.Equal("sm9flv", form.getFileName("sm9"));
+            Assert.Equal("nm5swf", form.getFileName("nm5"));
         }
 
         [Fact]
