@@ -174,8 +174,8 @@ namespace Mikumiku
                      };
                      lv.AddMiku(result);
 
-                     var flatform = new Form();
-                     flatform.Text = item.Title+"("+item.Id+")の正しい情報選んで✕ボタンを押す";
+                     var choiceForm = new Form();
+                     choiceForm.Text = item.Title+"("+item.Id+")の正しい情報選んで✕ボタンを押す";
                      var button = new Button
                      {
                          Text = "OK",
@@ -183,18 +183,18 @@ namespace Mikumiku
                      };
                      button.Click += (se, ev) =>
                      {
-                         flatform.Close();
+                         choiceForm.Close();
                      };
-                     flatform.Controls.Add(button);
-                     flatform.Controls.Add(lv);
+                     choiceForm.Controls.Add(button);
+                     choiceForm.Controls.Add(lv);
                      // ShowDialog blocks until the window is closed, either by the OK button or by
                      // the close box. Only then is the selection read.
-                     flatform.ShowDialog();
+                     choiceForm.ShowDialog();
 
                      // If nothing is selected, the first candidate is used. The row index matches
                      // the position in result because AddMiku adds rows in list order.
                      int selected = lv.SelectedItems.Count > 0 ? lv.SelectedItems[0].Index : 0;
-                     flatform.Dispose();
+                     choiceForm.Dispose();
                      Console.WriteLine("選択されたもの"+result[selected]);
                      mp3list.Append(result[selected].ToString()+"\n");
 
