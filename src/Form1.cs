@@ -87,7 +87,7 @@ namespace Mikumiku
             // there and can touch the status label directly.
             bw.ProgressChanged += (s1, ev1) =>
             {
-                toolStripStatusLabel1.Text = ((string)ev1.UserState);
+                toolStripStatusLabel1.Text = (string)ev1.UserState;
             };
             // ReportProgress throws unless this is true, so it must be set before RunWorkerAsync.
             bw.WorkerReportsProgress = true;
@@ -130,8 +130,7 @@ namespace Mikumiku
              logout.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows XP)";
              try
              {
-                 HttpWebResponse response = (HttpWebResponse)logout.GetResponse();
-                 response.Close();
+                 logout.GetResponse().Close();
              }
              catch (Exception e)
              {
@@ -534,7 +533,6 @@ namespace Mikumiku
                 // physical line of the output file.
                 treg = Regex.Replace(treg, "<br />", "@*BR*@");
                 treg = Regex.Replace(treg, "<([^>]|\n)*>", "");
-                treg = treg.Replace("\n", "");
                 treg = treg.Replace("\n", "");
                 miku.Lyric = treg.Replace("@*BR*@", "<BR>");
                 miku.VideoTitle = title;
